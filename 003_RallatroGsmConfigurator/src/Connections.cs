@@ -35,6 +35,16 @@ namespace RallatroGsmConfigurator
             enConnectionModeModem = 3
         };
 
+        /// <summary>
+        /// Направление сообщения
+        /// </summary>
+        public enum enDirectionType_t
+        {
+            enDirectionTypeNone,
+            enDirectionTypeIn,
+            enDirectionTypeOut
+        };
+
 
         enConnectionMode_t m_enConnectionMode;
         DirectModemConnection m_directModemConnection = null;

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Threading;
 using System.Timers;
 
-using Connections;
+using static RallatroGsmConfigurator.Connections;
 
 namespace RallatroGsmConfigurator
 {

@@ -7,7 +7,7 @@ using Rallatro.Core;
 using Rallatro.Poll;
 
 using Rallatro.Common;
-using RallatroGsmConfigurator.Connections;
+using static RallatroGsmConfigurator.Connections;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;

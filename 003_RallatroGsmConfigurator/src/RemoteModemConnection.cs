@@ -4,7 +4,7 @@ using System.Threading;
 
 using System.Collections.Generic;
 using System.Text;
-using Connections;
+using static RallatroGsmConfigurator.Connections;
 using System.Timers;
 
 namespace RallatroGsmConfigurator

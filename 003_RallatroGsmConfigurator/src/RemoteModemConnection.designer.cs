@@ -1,4 +1,4 @@
-using Connections;
+using static RallatroGsmConfigurator.Connections;
 
 namespace RallatroGsmConfigurator
 {

@@ -10,7 +10,6 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
 using Rallatro.UI.Controls;
 using Rallatro.UI.Indicators;
-using Rallatro.UI.Resources;
 using Rallatro.UI.Utils;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;

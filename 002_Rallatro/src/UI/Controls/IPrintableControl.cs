@@ -1,7 +1,5 @@
 using DevExpress.Utils;
-using DevExpress.Utils.Menu;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.Export;
 
 using Rallatro.UI.Utils;
 using Rallatro.Utils;
