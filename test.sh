@@ -8,4 +8,4 @@ dotnet build Rallatro.sln -nologo -v q -p:BuildRoot="$root"
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all
 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    "$root/bin/Rallatro.Tests/Rallatro.Tests.dll" "$@"
+    "$root/bin/Rallatro.Tests/Rallatro.Tests.dll" -noshadow -parallel none "$@"

@@ -314,12 +314,11 @@ namespace RallatroGsmConfigurator
             }
             set
             {
-                // Only direct mode stores this value; in modem and tunnel modes the direct
-                // connection is null and the assignment is silently ignored, even though
-                // ConnectionStart passes the field to the remote modem in manual mode. The value
-                // is also ignored while the port is open.
-                if (m_directModemConnection != null)
-                    if (!m_directModemConnection.IsOpen)
+                // Stored in direct and modem modes (ConnectionStart passes it to the port in manual
+                // mode); in tunnel mode the assignment is silently ignored. The value is also
+                // ignored while the port is open.
+                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
+                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
                         m_serialBoudRate = value;
             }
         }
@@ -332,10 +331,10 @@ namespace RallatroGsmConfigurator
             }
             set
             {
-                // Like the baud rate, stored only in direct mode with the port closed; otherwise
+                // Like the baud rate, stored only in the COM modes with the port closed; otherwise
                 // the old value stays.
-                if (m_directModemConnection != null)
-                    if (!m_directModemConnection.IsOpen)
+                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
+                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
                         m_serialDataBits = value;
             }
         }
@@ -348,9 +347,9 @@ namespace RallatroGsmConfigurator
             }
             set
             {
-                // Stored only in direct mode with the port closed; otherwise the old value stays.
-                if (m_directModemConnection != null)
-                    if (!m_directModemConnection.IsOpen)
+                // Stored only in the COM modes with the port closed; otherwise the old value stays.
+                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
+                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
                         m_serialParity = value;
             }
         }
@@ -363,9 +362,9 @@ namespace RallatroGsmConfigurator
             }
             set
             {
-                // Stored only in direct mode with the port closed; otherwise the old value stays.
-                if (m_directModemConnection != null)
-                    if (!m_directModemConnection.IsOpen)
+                // Stored only in the COM modes with the port closed; otherwise the old value stays.
+                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
+                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
                         m_serialStopBits = value;
             }
         }
@@ -378,9 +377,9 @@ namespace RallatroGsmConfigurator
             }
             set
             {
-                // Stored only in direct mode with the port closed; otherwise the old value stays.
-                if (m_directModemConnection != null)
-                    if (!m_directModemConnection.IsOpen)
+                // Stored only in the COM modes with the port closed; otherwise the old value stays.
+                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
+                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
                         m_serialRtsEnable = value;
             }
         }

@@ -626,7 +626,7 @@ namespace RallatroGsmConfigurator
                             p.localPortSettings.StopBits,
                             p.localPortSettings.RtsEnable ? "Вкл." : "Откл.",
                             p.localPortSettings.DtrEnable ? "Вкл." : "Откл.",
-                            (p.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed) ? "1" : "2"));
+                            (p.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed) ? "1" : "2"), true, enDirectionType_t.enDirectionTypeNone);
                         // Example: password "p", DTR on, speed 9600, port 1 gives
                         // "p;DT@1;US1@9600" followed by ESC.
                         strCommand = string.Format("{0};DT@{1};US{3}@{2}{4}", Password,

@@ -151,7 +151,7 @@ namespace Rallatro.Common
                 // Сохраняем в файл изображение.
                 if (bugReport.Screenshot != null)
                 {
-                    using (FileStream fileStream = File.OpenWrite(fileNamePrefix + ".png"))
+                    using (FileStream fileStream = File.Create(fileNamePrefix + ".png"))
                     {
                         fileStream.Write(bugReport.Screenshot, 0, bugReport.Screenshot.Length);
                     }
@@ -195,8 +195,8 @@ namespace Rallatro.Common
                     btnSend.Text = "Отмена";
                     btnSave.Enabled = false;
                     btnDontSend.Enabled = false;
-                    userMessageMemoEdit.Enabled = true;
-                    contactInfoTextEdit.Enabled = true;
+                    userMessageMemoEdit.Enabled = false;
+                    contactInfoTextEdit.Enabled = false;
                     lblSending.Visible = true;
                     progressBarControl.Visible = true;
 

@@ -482,6 +482,8 @@ namespace Rallatro.UI.Controls
                 this.components.Dispose();
             }
             base.Dispose(disposing);
+            if (!disposing)
+                return;
             this.busyIndicator.Dispose();
             this.RefreshAction = null;
             // Disposes the table set through Initialize as well, so its owner must be this
