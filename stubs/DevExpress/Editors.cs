@@ -142,19 +142,26 @@ namespace DevExpress.XtraEditors.Repository
         /// <summary>An ImageList or an ImageCollection.</summary>
         public object SmallImages;
         public readonly List<ImageComboBoxItem> Items = new List<ImageComboBoxItem>();
+        readonly Dictionary<int, Image> listImages = new Dictionary<int, Image>();
 
         internal ImageComboBoxItem Find(object value)
         {
             return Items.Find(i => Equals(i.Value, value));
         }
 
+        /// <summary>The image at index of SmallImages; an ImageList hands out a copy per call, so each is taken once.</summary>
         internal Image GetImage(int index)
         {
+            Image image;
             ImageList list = SmallImages as ImageList;
+            if (list != null)
+            {
+                if (!listImages.TryGetValue(index, out image))
+                    listImages[index] = image = index >= 0 && index < list.Images.Count ? list.Images[index] : null;
+                return image;
+            }
             Utils.ImageCollection collection = SmallImages as Utils.ImageCollection;
-            int count = list != null ? list.Images.Count : collection != null ? collection.Images.Count : 0;
-            if (index < 0 || index >= count) return null;
-            return list != null ? list.Images[index] : collection.Images[index];
+            return collection != null && index >= 0 && index < collection.Images.Count ? collection.Images[index] : null;
         }
     }
 }
