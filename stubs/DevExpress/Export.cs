@@ -160,8 +160,11 @@ namespace DevExpress.XtraPrinting
                             var r = new XRect(b.Rect.X, b.Rect.Y, b.Rect.Width, b.Rect.Height);
                             if (b.BackColor.A > 0) g.DrawRectangle(new XSolidBrush(XColor.FromArgb(b.BackColor.ToArgb())), r);
                             if (b.Sides != BorderSide.None) g.DrawRectangle(new XPen(XColors.Black, 0.7), r);
-                            var font = new XFont(b.Font.Name, b.Font.SizeInPoints / 0.75,
-                                (b.Font.Bold ? XFontStyleEx.Bold : 0) | (b.Font.Italic ? XFontStyleEx.Italic : 0) | (b.Font.Underline ? XFontStyleEx.Underline : 0));
+                            var style = (b.Font.Bold ? XFontStyleEx.Bold : 0) | (b.Font.Italic ? XFontStyleEx.Italic : 0) | (b.Font.Underline ? XFontStyleEx.Underline : 0);
+                            var font = new XFont(b.Font.Name, b.Font.SizeInPoints / 0.75, style);
+                            // DejaVu may be wider than the font GDI+ measured the page in: the text is narrowed to that width, so it wraps as measured
+                            double wider = g.MeasureString(b.Text, font).Width / BrickGraphics.Measure(b.Text, b.Font, 0).Width;
+                            if (wider > 1) font = new XFont(b.Font.Name, b.Font.SizeInPoints / 0.75 / wider, style);
                             var brush = new XSolidBrush(XColor.FromArgb(b.ForeColor.ToArgb()));
                             if (b.Image == null)
                                 new XTextFormatter(g).DrawString(b.Text, font, brush, new XRect(r.X + 1, r.Y + 1, r.Width, r.Height * 2), XStringFormats.TopLeft);
@@ -197,7 +200,8 @@ namespace DevExpress.XtraPrinting
                 if (b.BackColor.A > 0) using (var back = new SolidBrush(b.BackColor)) g.FillRectangle(back, r);
                 if (b.Sides != BorderSide.None) g.DrawRectangle(Pens.Black, r.X, r.Y, r.Width, r.Height);
                 using (var brush = new SolidBrush(b.ForeColor))
-                using (var format = new StringFormat(b.Image == null ? 0 : StringFormatFlags.NoWrap))
+                // no clipping: under Mono a clipped DrawString blanks the whole printed page
+                using (var format = new StringFormat((b.Image == null ? 0 : StringFormatFlags.NoWrap) | StringFormatFlags.NoClip))
                 {
                     if (b.Image != null)
                     {

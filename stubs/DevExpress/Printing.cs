@@ -319,8 +319,9 @@ namespace DevExpress.XtraPrinting
             print.BeginPrint += (s, e) => index = 0;
             print.PrintPage += (s, e) =>
             {
-                e.Graphics.PageUnit = GraphicsUnit.Inch;
-                e.Graphics.PageScale = 1 / 96f;
+                // pixels (1/96 inch) as points scaled by 3/4: Mono prints text in points whatever PageUnit and PageScale say
+                e.Graphics.PageUnit = GraphicsUnit.Point;
+                e.Graphics.ScaleTransform(0.75f, 0.75f);
                 if (index < Document.Pages.Count) DocumentWriter.Draw(e.Graphics, Document.Pages[index++]);
                 e.HasMorePages = index < Document.Pages.Count;
             };

@@ -163,6 +163,8 @@ public class BugReportTests : IDisposable
 		string log = NewFile("app.log", 0);
 		List<string> messages = ShowForm("Сбой почты", null, f =>
 		{
+			Ctl<TextBox>(f, "userMessageMemoEdit").Text = "Отправил\r\nписьмо";
+			Ctl<TextBox>(f, "contactInfoTextEdit").Text = "user@example.org";
 			Ctl<TextBox>(f, "attachmentTextBox").Text = log;
 			typeof(BugReportForm).GetMethod("mailLinkLabel_LinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { null, null });
 			Ctl<Button>(f, "btnDontSend").PerformClick();
@@ -173,6 +175,9 @@ public class BugReportTests : IDisposable
 		Assert.Contains("To: mail@co.example\r\n", eml);
 		string subject = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Match(eml, @"Subject: =\?utf-8\?B\?(.*)\?=").Groups[1].Value));
 		Assert.EndsWith(": Сбой почты", subject);
+		string body = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Match(eml, @"text/plain.*?\r\n\r\n(.*?)\r\n--", RegexOptions.Singleline).Groups[1].Value));
+		Assert.Contains("Описание действий пользователя: Отправил\r\nписьмо\r\n\r\nКонтактная информация: user@example.org\r\n", body);
+		Assert.Contains("Сообщение об ошибке: Сбой почты\r\n", body);
 		Assert.Equal(new[] { "app.log" }, Regex.Matches(eml, "filename=\"([^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).Where(n => !n.EndsWith(".png")));
 		// снимок экрана окно кладёт во временную папку
 		string png = Path.Combine(Path.GetTempPath(), Regex.Match(eml, "filename=\"([^\"]+\\.png)\"").Groups[1].Value);

@@ -51,6 +51,16 @@ public class ClientStartTests : IDisposable
 		return items;
 	}
 
+	// Открывается ли меню вкладок по правой кнопке в точке pageTabs
+	bool TabMenuOpens(Point point)
+	{
+		Cursor.Position = PageTabs.PointToScreen(point);
+		PageTabs.ContextMenuStrip.Show(PageTabs, point);
+		bool opened = PageTabs.ContextMenuStrip.Visible;
+		PageTabs.ContextMenuStrip.Close();
+		return opened;
+	}
+
 	static string[] Texts(ToolStripItemCollection items)
 	{
 		return items.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? "-" : i.Text).ToArray();
@@ -161,11 +171,23 @@ public class ClientStartTests : IDisposable
 		Assert.Same(second, window.ActiveForm);
 		Assert.Equal(new[] { "Первая", "Вторая" }, PageTabs.TabPages.Cast<TabPage>().Select(t => t.Text));
 
+		// «Закрыть» открывается над заголовком вкладки, но не внутри страницы
+		Assert.True(TabMenuOpens(PageTabs.GetTabRect(0).Location + new Size(2, 2)));
+		Assert.False(TabMenuOpens(PageTabs.PointToClient(second.PointToScreen(new Point(10, 10)))));
+
 		PageTabs.SelectedIndex = 0;
 		Assert.Same(first, window.ActiveForm);
 		PageTabs.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Закрыть").PerformClick();
 		Assert.True(first.IsDisposed);
 		Assert.Same(second, window.ActiveForm);
+		Assert.True(second.Visible);
+
+		// закрыта последняя выбранная вкладка - показана предыдущая
+		Form third = new Form { Text = "Третья" };
+		window.AddPage(third);
+		third.Close();
+		Assert.Same(second, window.ActiveForm);
+		Assert.True(second.Visible);
 
 		second.Close();
 		Assert.Equal(0, PageTabs.TabCount);

@@ -464,6 +464,9 @@ namespace Rallatro.Common
                 emailAddress = mailLinkLabel.Text.Substring(mailLinkLabel.LinkArea.Start, mailLinkLabel.LinkArea.Length);
 
                 string subject = string.Format("{0}: {1}", BugReport.GetApplicationTitle(), message);
+                // Добавляем сообщение пользователя, как при сохранении.
+                bugReport.Message = message;
+                bugReport.UserDescription = userMessage;
                 string body = bugReport.GetTextForSave();
 
                 MapiMailMessage msg = new MapiMailMessage(subject, body);

@@ -109,7 +109,12 @@ namespace Rallatro.UI
 			pageTabs.Dock = DockStyle.Fill;
 			pageTabs.ContextMenuStrip = new ContextMenuStrip();
 			pageTabs.ContextMenuStrip.Items.Add("Закрыть", null, delegate { ((IMainWindow)this).ActiveForm.Close(); });
-			pageTabs.ContextMenuStrip.Opening += delegate(object sender, CancelEventArgs e) { e.Cancel = pageTabs.SelectedTab == null; };
+			// меню открывается только над заголовком вкладки: внутри страницы — её собственное меню
+			pageTabs.ContextMenuStrip.Opening += delegate(object sender, CancelEventArgs e)
+			{
+				Point cursor = pageTabs.PointToClient(Cursor.Position);
+				e.Cancel = !Enumerable.Range(0, pageTabs.TabCount).Any(i => pageTabs.GetTabRect(i).Contains(cursor));
+			};
 			pageTabs.MouseDown += delegate(object sender, MouseEventArgs e)
 			{
 				for (int i = 0; i < pageTabs.TabCount; i++)
@@ -183,8 +188,15 @@ namespace Rallatro.UI
 			page.TopLevel = false;
 			page.FormBorderStyle = FormBorderStyle.None;
 			page.Dock = DockStyle.Fill;
-			// фокус уходит со вкладки до её удаления, иначе TabControl обращается к удалённой вкладке
-			page.FormClosed += delegate { pageTabs.Focus(); tab.Dispose(); };
+			// фокус уходит со вкладки до её удаления, иначе TabControl обращается к удалённой вкладке;
+			// выбранной закрытая вкладка перестаёт быть заранее, иначе Mono не показывает соседнюю
+			page.FormClosed += delegate
+			{
+				pageTabs.Focus();
+				if (pageTabs.SelectedTab == tab && pageTabs.TabCount > 1)
+					pageTabs.SelectedIndex = pageTabs.SelectedIndex == pageTabs.TabCount - 1 ? pageTabs.SelectedIndex - 1 : pageTabs.SelectedIndex + 1;
+				tab.Dispose();
+			};
 			tab.Controls.Add(page);
 			pageTabs.TabPages.Add(tab);
 			pageTabs.SelectedTab = tab;
