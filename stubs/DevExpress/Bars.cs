@@ -203,6 +203,13 @@ namespace DevExpress.XtraBars
         public Control Form;
         bool filtering;
 
+        public BarManager() { }
+
+        public BarManager(IContainer container)
+        {
+            container.Add(this);
+        }
+
         public void BeginInit() { }
 
         public void EndInit()
@@ -261,6 +268,11 @@ namespace DevExpress.XtraBars
         public PopupMenu()
         {
             ItemLinks = new BarItemLinkCollection(Menu, true);
+        }
+
+        public PopupMenu(IContainer container) : this()
+        {
+            container.Add(this);
         }
 
         public void BeginInit() { }

@@ -147,7 +147,7 @@ namespace DevExpress.XtraPrinting
         internal float Left;
     }
 
-    public class Link
+    public class Link : Component
     {
         public PrintingSystem PrintingSystem;
         public PaperKind PaperKind = PaperKind.A4;
@@ -300,6 +300,13 @@ namespace DevExpress.XtraPrinting
         public readonly ExportOptions ExportOptions = new ExportOptions();
         public Document Document = new Document();
         PrintPreviewFormEx previewForm;
+
+        public PrintingSystem() { }
+
+        public PrintingSystem(IContainer container)
+        {
+            container.Add(this);
+        }
 
         public PrintPreviewFormEx PreviewFormEx
         {

@@ -108,6 +108,73 @@ public class BugReportTests : IDisposable
 			Assert.Equal("строка журнала", reader.ReadToEnd());
 	}
 
+	[Fact]
+	public void Send_CancelWhileCompressing_SendsNothing_LaterSendWithoutFileLeavesItOut()
+	{
+		string log = NewFile("app.log", 0);
+		List<string> messages = ShowForm("Сбой", null, f =>
+		{
+			Ctl<TextBox>(f, "attachmentTextBox").Text = log;
+			Button send = Ctl<Button>(f, "btnSend");
+			send.PerformClick();
+			send.PerformClick(); // «Отмена»: сжатие ещё не завершено
+			Ui.WaitFor(() => send.Text == "Отправить");
+			Assert.True(Ctl<Button>(f, "btnSave").Enabled && Ctl<Button>(f, "btnDontSend").Enabled);
+			Assert.Empty(Reports());
+			Ctl<TextBox>(f, "attachmentTextBox").Text = "";
+			send.PerformClick();
+		});
+
+		Assert.Equal(new[] { "Отчет был успешно отправлен." }, messages);
+		Assert.False(File.Exists(Path.Combine(Reports().Single(), "app.log.gz")));
+	}
+
+	[Fact]
+	public void Send_ThroughProxyWithBasicCredentials_Authenticates()
+	{
+		// прокси, который без заголовка Proxy-Authorization отвечает 407
+		var proxy = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		proxy.Start();
+		string authorization = null;
+		new System.Threading.Thread(() =>
+		{
+			try
+			{
+				while (true)
+					using (var client = proxy.AcceptTcpClient())
+					using (var stream = client.GetStream())
+					{
+						var head = new StringBuilder();
+						for (int c = 0; c >= 0 && !head.ToString().EndsWith("\r\n\r\n"); head.Append((char)c))
+							c = stream.ReadByte();
+						int length = int.Parse(Regex.Match(head.ToString(), "Content-Length: (\\d+)").Groups[1].Value);
+						for (int read = 0; read < length; )
+							read += stream.Read(new byte[length], 0, length - read);
+						Match auth = Regex.Match(head.ToString(), "Proxy-Authorization: (.*)\r\n");
+						if (auth.Success)
+							authorization = auth.Groups[1].Value;
+						byte[] answer = Encoding.ASCII.GetBytes(auth.Success ? "HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
+							: "HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"proxy\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+						stream.Write(answer, 0, answer.Length);
+					}
+			}
+			catch (Exception) { } // прокси остановлен
+		}) { IsBackground = true }.Start();
+		BugReport.ProxyAddress = "http://127.0.0.1:" + ((System.Net.IPEndPoint)proxy.LocalEndpoint).Port;
+		BugReport.ProxyCredentials = "Basic\tuser\tsecret";
+		try
+		{
+			List<string> messages = ShowForm("Сбой", null, f => Ctl<Button>(f, "btnSend").PerformClick());
+			Assert.Equal(new[] { "Отчет был успешно отправлен." }, messages);
+			Assert.Equal("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:secret")), authorization);
+		}
+		finally
+		{
+			BugReport.ProxyCredentials = null;
+			proxy.Stop();
+		}
+	}
+
 	[Theory]
 	[InlineData(false, "Файл '{0}' не найден.")]
 	[InlineData(true, "Файл слишком большой. Нельзя прикладывать файлы размером более 50 Мб.")]

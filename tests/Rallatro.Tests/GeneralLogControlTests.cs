@@ -55,6 +55,18 @@ public class GeneralLogControlTests : IDisposable
 	}
 
 	[Fact]
+	public void AddLogRecord_FromWorkerThreadAfterTimerStopped_RowReachesGrid()
+	{
+		Add(0);
+		Ui.Pump(1500); // таймер нашёл очередь пустой и остановился
+		var worker = new System.Threading.Thread(() => log.AddLogRecord(4, start.AddSeconds(1), "из потока"));
+		worker.Start();
+		worker.Join();
+		Ui.WaitFor(() => view.DataRowCount == 2);
+		Assert.Equal(new[] { "запись 0", "из потока" }, Messages());
+	}
+
+	[Fact]
 	public void ClearLog_DropsShownAndQueuedRows()
 	{
 		Add(0, 1);

@@ -56,7 +56,7 @@ public class PrintingControlTests : IDisposable
 	}
 
 	[Fact]
-	public void Export_Xls_NamesSheetAfterFileWithGridLines_CancelledOptionsWriteNothing()
+	public void Export_Xls_NamesSheetAfterFileWithGridLines_CancelledOptionsKeepOldFile()
 	{
 		string file = Path.Combine(folder, "Журнал (1).xls");
 		using (var printing = new PrintingControl(log.ExportControl))
@@ -70,9 +70,11 @@ public class PrintingControlTests : IDisposable
 				Assert.True(sheet.DisplayGridlines);
 			}
 
+			byte[] old = File.ReadAllBytes(file);
 			Ui.Answer(DialogResult.Cancel);
 			Assert.False(printing.Export(FileType.EXPORT_TO_XLS, file));
-			Assert.False(File.Exists(file));
+			Assert.Equal(old, File.ReadAllBytes(file));
+			Assert.Equal(new[] { file }, Directory.GetFiles(folder));
 		}
 	}
 
@@ -90,11 +92,13 @@ public class PrintingControlTests : IDisposable
 	}
 
 	[Fact]
-	public void DocumentHeader_TagsPlaceAndStyleLines()
+	public void DocumentHeader_TagsPlaceAndStyleLines_MarginsFromMillimetres()
 	{
 		using (var printing = new PrintingControl(log.ExportControl, "<B14>Заголовок\n<C>По центру\n<F>Справа\n<20>Отступ\nБез тега\n~~~Не печатается"))
 		{
 			Assert.True(printing.Export(FileType.EXPORT_TO_TEXT, Path.Combine(folder, "log.txt")));
+			// поля по умолчанию по 5 мм: 5 * 100 / 25.4 = 19 сотых дюйма, нижнее как левое
+			Assert.Equal(new[] { 19, 19 }, new[] { printing.CompositeLink.Margins.Left, printing.CompositeLink.Margins.Bottom });
 			Page page = printing.CompositeLink.PrintingSystem.Document.Pages[0];
 			Func<string, TextBrick> line = text => page.Bricks.Single(b => b.Text == text);
 			float left = line("Заголовок").Rect.X, width = page.Size.Width - 2 * left;

@@ -264,8 +264,10 @@ namespace Rallatro.Common
 
 				var query = new ObjectQuery("SELECT * FROM Win32_Process");
 				using (var searcher = new ManagementObjectSearcher(query))
+				using (ManagementObjectCollection results = searcher.Get())
 				{
-					foreach (ManagementObject process in searcher.Get())
+					foreach (ManagementObject process in results)
+					using (process)
 					{
 						uint pid = (uint)process["ProcessId"];
 						if (pid == 0)
@@ -299,7 +301,7 @@ namespace Rallatro.Common
 						process.CreateTime,
 						process.CommandLine,
 						process.MemoryUsage,
-						process.MemoryUsage,	// деприкейтед для 32 битных процессов
+						process.WorkingSetSize,	// деприкейтед для 32 битных процессов
 						process.PeakWorkingSet);
 				}
 				return result.ToString();
@@ -341,10 +343,8 @@ namespace Rallatro.Common
 								webRequest.Proxy.Credentials = CredentialCache.DefaultCredentials;
 							else if (parts[0] == "Basic" && parts.Length == 3)
 							{
-								var myProxyCredentials = new CredentialCache();
 								var userInfo = new NetworkCredential(parts[1], parts[2]);
-								myProxyCredentials.Add(webRequest.RequestUri.Host, webRequest.RequestUri.Port, "Basic", userInfo);
-								webRequest.Proxy.Credentials = myProxyCredentials;
+								webRequest.Proxy.Credentials = userInfo;
 							}
 						}
 					}
@@ -459,7 +459,7 @@ namespace Rallatro.Common
 			}
 
 			Encoding enc = Encoding.GetEncoding(1251);
-			string endBoundary = "\r\n--" + boundary + "\r\n";
+			string endBoundary = "\r\n--" + boundary + "--\r\n";
 			// размер Screenshot в байтах
 			int ssBytesLength = this.Screenshot != null ? this.Screenshot.Length : 0;
 			// размер attachmentContent в байтах
@@ -725,7 +725,7 @@ namespace Rallatro.Common
 				//Информация о COM портах
 				try
 				{
-					RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM");
+					using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM"))
 					if (rk != null)
 					{
 						string comInfo = "";

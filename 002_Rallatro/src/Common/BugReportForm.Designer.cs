@@ -66,6 +66,7 @@ namespace Rallatro.Common
             System.Windows.Forms.Label contactInfoLabel;
             System.Windows.Forms.Label textLabel;
             System.Windows.Forms.Label attachmentLabel;
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BugReportForm));
             this.btnSend = new System.Windows.Forms.Button();
             this.lblSending = new System.Windows.Forms.Label();
@@ -74,7 +75,7 @@ namespace Rallatro.Common
             this.saveFileDialog = new System.Windows.Forms.SaveFileDialog();
             this.progressBarControl = new System.Windows.Forms.ProgressBar();
             this.contactInfoTextEdit = new System.Windows.Forms.TextBox();
-            this.timerProgressBar = new System.Windows.Forms.Timer();
+            this.timerProgressBar = new System.Windows.Forms.Timer(this.components);
             this.attachmentTextBox = new System.Windows.Forms.TextBox();
             this.browseButton = new System.Windows.Forms.Button();
             this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
@@ -88,7 +89,7 @@ namespace Rallatro.Common
             this.labelLine = new System.Windows.Forms.Label();
             this.mailLinkLabel = new System.Windows.Forms.LinkLabel();
             this.btnDontSend = new System.Windows.Forms.Button();
-            this.toolTip = new System.Windows.Forms.ToolTip();
+            this.toolTip = new System.Windows.Forms.ToolTip(this.components);
             this.backgroundWorker = new System.ComponentModel.BackgroundWorker();
             lblInstruction = new System.Windows.Forms.Label();
             contactInfoLabel = new System.Windows.Forms.Label();

@@ -212,6 +212,7 @@ namespace Rallatro.Common
                     else
                     {
                         // нет прикрепления, сразу отправляем письмо.
+                        bugReport.SetAttachment(null, null);
                         Send();
                     }
                 }
@@ -348,7 +349,7 @@ namespace Rallatro.Common
                     OnSendReportFinished(e.Error);
                 }
             }
-            else if (!e.Cancelled)
+            else if (!e.Cancelled && !cancelled)
             {
                 Send();
             }
@@ -386,6 +387,8 @@ namespace Rallatro.Common
         {
             btnSend.Tag = null;
             btnSend.Text = "Отправить";
+            btnSave.Enabled = true;
+            btnDontSend.Enabled = true;
             userMessageMemoEdit.Enabled = true;
             contactInfoTextEdit.Enabled = true;
             lblSending.Visible = false;

@@ -306,11 +306,17 @@ namespace Rallatro.UI.Controls
                 row[this.ColumnMessageFieldName] = text;
                 lock (this.pendingRows)
                     pendingRows.Add(row);
-                // The timer is only started here and never stopped, so a burst of calls costs
-                // nothing after the first.
+                // The timer is started here and stops itself once the queue is empty, so a burst of
+                // calls costs nothing after the first. A Windows Forms timer ticks only on the thread
+                // that started it, so a call from another thread starts it on the control's thread.
                 lock (this.logTimer)
                     if (!logTimer.Enabled)
-                        logTimer.Enabled = true;
+                    {
+                        if (InvokeRequired)
+                            BeginInvoke(new MethodInvoker(logTimer.Start));
+                        else
+                            logTimer.Enabled = true;
+                    }
             }
         }
         #endregion
@@ -495,6 +501,7 @@ namespace Rallatro.UI.Controls
 
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(GeneralLogControl));
             this.gridLog = new DevExpress.XtraGrid.GridControl();
             this.gridViewLog = new DevExpress.XtraGrid.Views.Grid.GridView();
@@ -502,7 +509,7 @@ namespace Rallatro.UI.Controls
             this.gridColTime = new DevExpress.XtraGrid.Columns.GridColumn();
             this.gridColDesc = new DevExpress.XtraGrid.Columns.GridColumn();
             this.repositoryItemMemoEdit1 = new DevExpress.XtraEditors.Repository.RepositoryItemMemoEdit();
-            this.barManager = new DevExpress.XtraBars.BarManager();
+            this.barManager = new DevExpress.XtraBars.BarManager(this.components);
             this.toolBar = new DevExpress.XtraBars.Bar();
             this.barButtonItemPrint = new DevExpress.XtraBars.BarButtonItem();
             this.barButtonItemExport = new DevExpress.XtraBars.BarButtonItem();
@@ -514,10 +521,10 @@ namespace Rallatro.UI.Controls
             this.barDockControlLeft = new DevExpress.XtraBars.BarDockControl();
             this.barDockControlRight = new DevExpress.XtraBars.BarDockControl();
             this.copyBarButton = new DevExpress.XtraBars.BarButtonItem();
-            this.contextMenu = new DevExpress.XtraBars.PopupMenu();
-            this.printingSystem = new DevExpress.XtraPrinting.PrintingSystem();
+            this.contextMenu = new DevExpress.XtraBars.PopupMenu(this.components);
+            this.printingSystem = new DevExpress.XtraPrinting.PrintingSystem(this.components);
             this.printableComponentLink = new DevExpress.XtraPrinting.PrintableComponentLink();
-            this.logTimer = new System.Windows.Forms.Timer();
+            this.logTimer = new System.Windows.Forms.Timer(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.gridLog)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.gridViewLog)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.repositoryItemMemoEdit1)).BeginInit();

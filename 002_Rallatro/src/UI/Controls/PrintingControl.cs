@@ -361,20 +361,24 @@ namespace Rallatro.UI.Controls
 					return false;
 				}
 
+				string strOldFileName = null;
+				bool fExported = false;
 				try
 				{
 
 					// убеждаемся, что имя файла не содержит недопустимых символов.
 					strFullFileName = Path.Combine(Path.GetDirectoryName(strFullFileName), FileUtils.RemoveInvalidFileNameCharacters(Path.GetFileName(strFullFileName)));
 
-					// удаляем файл до сохранения, если он существует.
+					// убираем файл до сохранения, если он существует.
 					try
 					{
-						// The old file is removed before export starts. If the export later fails
-						// or the XLS dialog is cancelled, no file is left at that path.
+						// The old file is moved aside before export starts. It is deleted once the
+						// export succeeds; if the export fails or the XLS dialog is cancelled, it
+						// is put back at that path.
 						if (File.Exists(strFullFileName))
 						{
-							File.Delete(strFullFileName);
+							strOldFileName = Path.Combine(Path.GetDirectoryName(strFullFileName), Path.GetRandomFileName());
+							File.Move(strFullFileName, strOldFileName);
 						}
 					}
 					catch (Exception exc)
@@ -441,6 +445,7 @@ namespace Rallatro.UI.Controls
 
 					// Export reports failure through its return value, the event or a message box,
 					// and does not throw.
+					fExported = true;
 					return true;
 				}
 				catch (Exception exc)
@@ -449,6 +454,20 @@ namespace Rallatro.UI.Controls
 					else XtraMessageBox.Show("Ошибка при экспорте данных в файл: " + strFullFileName + "\n" + exc.Message, "Экспорт", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
 					return false;
+				}
+				finally
+				{
+					// прежний файл удаляем после успешного экспорта, иначе возвращаем на место.
+					if (strOldFileName != null && File.Exists(strOldFileName))
+					{
+						if (!fExported)
+						{
+							File.Delete(strFullFileName);
+							File.Move(strOldFileName, strFullFileName);
+						}
+						else
+							File.Delete(strOldFileName);
+					}
 				}
 			}
 			
@@ -601,7 +620,7 @@ namespace Rallatro.UI.Controls
 						// ищем тэг.
 						iCurTagPosBeg = strs[iCnt].LastIndexOf("<");
 						iCurTagPosEnd = strs[iCnt].LastIndexOf(">");
-						if (iCurTagPosBeg > -1 && iCurTagPosEnd > -1)	
+						if (iCurTagPosBeg > -1 && iCurTagPosEnd > iCurTagPosBeg)	
 						{
 							strCurTag = strs[iCnt].Substring(iCurTagPosBeg + 1, iCurTagPosEnd - iCurTagPosBeg - 1);
 							strs[iCnt] = strs[iCnt].Substring(0, iCurTagPosBeg) + strs[iCnt].Substring(iCurTagPosEnd + 1);
@@ -725,7 +744,7 @@ namespace Rallatro.UI.Controls
 				compositeLink.Margins.Left = (int)(this.iMarginLeft * 100 / 25.4);
 				compositeLink.Margins.Top = (int)(this.iMarginTop * 100 / 25.4);
 				compositeLink.Margins.Right = (int)(this.iMarginRight * 100 / 25.4);
-				compositeLink.Margins.Bottom = (int)(this.iMarginBotom * 100 / 25.4 / 2.5);
+				compositeLink.Margins.Bottom = (int)(this.iMarginBotom * 100 / 25.4);
 				
 				// подготавливаем документ.
 				this.compositeLink.CreateDocument();
@@ -741,13 +760,18 @@ namespace Rallatro.UI.Controls
             {
                 components.Dispose();
             }
-            // The handlers are detached and the references cleared after base disposal. After
-            // this, the component cannot print, preview or export.
+            // The handlers are detached, the link and printing system disposed and the references
+            // cleared after base disposal. After this, the component cannot print, preview or export.
             base.Dispose(disposing);
             this.compositeLink.CreateReportHeaderArea -= new CreateAreaEventHandler(this.link_CreateReportHeaderArea);
             this.compositeLink.CreateReportFooterArea -= new CreateAreaEventHandler(this.link_CreateReportFooterArea);
             this.compositeLink.CreateMarginalHeaderArea -= new CreateAreaEventHandler(this.link_CreateMarginalHeaderArea);
             this.compositeLink.CreateMarginalFooterArea -= new CreateAreaEventHandler(this.link_CreateMarginalFooterArea);
+            if (disposing)
+            {
+                this.compositeLink.Dispose();
+                this.printingSystem.Dispose();
+            }
             this.OnExportError = null;
             this.printingSystem = null;
             this.compositeLink = null;

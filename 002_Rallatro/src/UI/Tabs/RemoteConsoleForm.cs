@@ -47,6 +47,13 @@ namespace Rallatro.UI.Tabs
 			{
 				RemoteConsole.DisconnectAsync(null, null);
 			}
+
+			// Отписаться от сообщений опроса: после закрытия обработчик отключения их уже не снимет
+			if (Server != null && notifyPollLogMessage != null)
+			{
+				Server.RemoveNotification(notifyPollLogMessage);
+				notifyPollLogMessage = null;
+			}
 		}
 
 		/// <summary>
