@@ -171,9 +171,9 @@ namespace RallatroGsmConfigurator
         /// <param name="parametersList"></param>
         private void ConnectionEvent(ConnectionEvents.enConnectionState_t enConnectionState, List<ControllerParameter> parametersList)
         {
-            // Created, Destroyed and ErrorRecieveParameters have no case and are never passed to
-            // the form. Only received, sent and device-info states carry the parameter list; the
-            // others reach the form with null.
+            // Created and Destroyed have no case and are never passed to the form. Only
+            // received, sent and device-info states carry the parameter list; the others reach
+            // the form with null.
             switch (enConnectionState)
             {
                 case ConnectionEvents.enConnectionState_t.Start:
@@ -196,6 +196,9 @@ namespace RallatroGsmConfigurator
                     break;
                 case ConnectionEvents.enConnectionState_t.SendedParameters:
                     RiseFormEvent(enFormEvent_t.ParametersSended, parametersList);
+                    break;
+                case ConnectionEvents.enConnectionState_t.ErrorRecieveParameters:
+                    RiseFormEvent(enFormEvent_t.ErrorParametersRecieve);
                     break;
                 case ConnectionEvents.enConnectionState_t.ErrorSendParameters:
                     // The list is not forwarded on a send error, so the form gets null here.

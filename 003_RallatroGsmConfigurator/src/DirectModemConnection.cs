@@ -486,7 +486,7 @@ namespace RallatroGsmConfigurator
                                 }
                             }
                         }
-                        else if (strAnswer.IndexOf("\r\nERROR\r\n") > 0)
+                        else if (strAnswer.Length == 0 || strAnswer.IndexOf("\r\nERROR\r\n") > 0)
                         {
                             ControllerParameter confirmParameter = new ControllerParameter(parameter.Name);
                             confirmParameter.ErrorWhileProcess = true;

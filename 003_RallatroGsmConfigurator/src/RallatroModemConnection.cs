@@ -51,8 +51,8 @@ namespace RallatroGsmConfigurator
         private byte[] m_byteArrayWaitTo = { };
         private byte[] m_byteArrayReadBuffer = { };
         /// <summary>
-        /// Decoded text of the current exchange. ReadTo clears it and waits for the receive handler
-        /// to append; ReadUtf8To overwrites it with its result.
+        /// Decoded text of the current exchange. Flush clears it before a send, ReadTo waits for the
+        /// receive handler to append; ReadUtf8To overwrites it with its result.
         /// </summary>
         String m_strReadedFromSerial;
         /// <summary>
@@ -285,8 +285,7 @@ namespace RallatroGsmConfigurator
                         }
                         // A reply containing '?' is treated as a rejected query. Otherwise the
                         // value is the text after the first '=': "ЧТ NAME=5\x1B" gives "5". A
-                        // reply with no '=' after its first character leaves the parameter
-                        // unchanged and not marked as an error.
+                        // reply with no '=' after its first character is marked as an error.
                         if (strResult.Length > 0 && strResult.IndexOf("?") < 0)
                         {
                             Message(strResult, true, enDirectionType_t.enDirectionTypeIn);
@@ -300,6 +299,7 @@ namespace RallatroGsmConfigurator
                                 }
                                 parameter.ParameterAsString = strResult;
                             }
+                            else parameter.ErrorWhileProcess = true;
                         }
                         else
                         {
@@ -429,8 +429,7 @@ namespace RallatroGsmConfigurator
                         }
                     }
                 }
-                // Counts only parameters whose error flag is clear. Plain parameters are never
-                // flagged on a missing '=', so they count as read even if their value was not set.
+                // Counts only parameters whose error flag is clear.
                 int iCount = 0;
                 foreach (ControllerParameter parameter in parametersList)
                 {
@@ -516,9 +515,10 @@ namespace RallatroGsmConfigurator
                         }
                         Message(val, true, enDirectionType_t.enDirectionTypeIn);
 
-                        // A non-empty reply is split on '=' into a new parameter that is never
-                        // added to the result, so only the error path below changes lr_Parameters.
-                        if (val.Length > 0)
+                        // A non-empty reply without a CRLF-framed ERROR is split on '=' into a new
+                        // parameter that is never added to the result, so only the error path
+                        // below changes lr_Parameters.
+                        if (val.Length > 0 && val.IndexOf("\r\nERROR\r\n") < 0)
                         {
                             vals = val.Split(new char[1] { '=' }, StringSplitOptions.None);
                             if (vals.Length > 0)
@@ -526,7 +526,7 @@ namespace RallatroGsmConfigurator
                                 parameter = new ControllerParameter(vals[0], (vals.Length == 1 ? "" : vals[1]));
                             }
                         }
-                        else if (val.IndexOf("\r\nERROR\r\n") > 0)
+                        else
                         {
                             parameter = new ControllerParameter(parameter1.Name);
                             parameter.ErrorWhileProcess = true;
@@ -780,7 +780,6 @@ namespace RallatroGsmConfigurator
             // Stops at the first of the given markers found; as with the single-marker overload,
             // the result is empty on timeout.
             Boolean boolFound = false;
-            m_strReadedFromSerial = "";
             while (Timeout > 0)
             {
                 Timeout--;
@@ -969,6 +968,7 @@ namespace RallatroGsmConfigurator
                     // only by a reply containing "!ACT:"; "!ERR:" also ends the wait but fails the
                     // check below.
                     Message("!SET:SMSG:96", true, enDirectionType_t.enDirectionTypeOut);
+                    Flush();
                     //если на передачу нет таймаута - уходим
                     if (!SendToRemote("!SET:SMSG:96", 300)) return false;
                     PauseMs(300);
@@ -1022,8 +1022,8 @@ namespace RallatroGsmConfigurator
                     {
                         // After splitting, the code takes field 0 as the model, field 1 as the
                         // serial number and field 3 as the firmware version. A reply with fewer
-                        // than four fields throws, the exception is caught below, and the method
-                        // returns false.
+                        // than four fields throws, the exception is caught and reported below, and
+                        // the method returns false.
                         string[] strSplitted = strAnswer.Split(new string[] { "\r\n", " #", " (", " version ", "IMEI", " (C) RALLATRO", ": ", "\"", "+S/N" }, StringSplitOptions.RemoveEmptyEntries);
                         if (strSplitted.Length > 0)
                         {
@@ -1061,6 +1061,8 @@ namespace RallatroGsmConfigurator
                 }
                 catch
                 {
+                    Message("Сбой подключения к базе параметров", true, enDirectionType_t.enDirectionTypeNone);
+                    Status("Сбой подключения к базе параметров", false, false);
                 }
             }
             #endregion

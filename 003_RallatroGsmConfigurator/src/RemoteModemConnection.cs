@@ -385,7 +385,7 @@ namespace RallatroGsmConfigurator
                                     iFound = strAnswer.IndexOf('=');
                                     // Requires "=" past position 0 so that a parameter name
                                     // precedes it. Everything after the first "=" is taken as the
-                                    // value.
+                                    // value; a reply without it is marked as an error.
                                     if (iFound > 0)
                                     {
                                         strAnswer = strAnswer.Substring(iFound + 1);
@@ -395,6 +395,7 @@ namespace RallatroGsmConfigurator
                                         }
                                         param.ParameterAsString = strAnswer;
                                     }
+                                    else param.ErrorWhileProcess = true;
                                 }
                                 else
                                 {
@@ -445,7 +446,7 @@ namespace RallatroGsmConfigurator
                                     Message(strAnswer, true, enDirectionType_t.enDirectionTypeIn);
                                     // The split tokens reduce the port report to alternating
                                     // label/value pieces. The value indexes used below (3, 5, 7,
-                                    // 9, 11 or 10, 13, 15, 17) depend on the exact wording of the
+                                    // 9, 11, 13, 15, 17) depend on the exact wording of the
                                     // controller's reply.
                                     String[] resultStrings = strAnswer.Split(new string[] { "\r\n", " #", ": ", "COM", "" + ((char)(27)).ToString() }, StringSplitOptions.RemoveEmptyEntries);
                                     // An 18-piece reply carries a final "ОТКЛ." field (index 17).
@@ -494,10 +495,10 @@ namespace RallatroGsmConfigurator
                                         strParameters += ",";
                                         strParameters += resultStrings[9];
                                         strParameters += ",";
-                                        if (resultStrings[10].IndexOf("O") > 0) strParameters += "O";
-                                        else if (resultStrings[10].IndexOf("E") > 0) strParameters += "E";
-                                        else if (resultStrings[10].IndexOf("M") > 0) strParameters += "M";
-                                        else if (resultStrings[10].IndexOf("S") > 0) strParameters += "S";
+                                        if (resultStrings[11].IndexOf("O") > 0) strParameters += "O";
+                                        else if (resultStrings[11].IndexOf("E") > 0) strParameters += "E";
+                                        else if (resultStrings[11].IndexOf("M") > 0) strParameters += "M";
+                                        else if (resultStrings[11].IndexOf("S") > 0) strParameters += "S";
                                         else strParameters += "N";
                                         strParameters += ",";
                                         strParameters += resultStrings[13];
@@ -596,7 +597,7 @@ namespace RallatroGsmConfigurator
 
 
                         // Any non-empty reply without a CRLF-framed ERROR counts as accepted. Only
-                        // the else branch adds entries to errorList.
+                        // the else branch, for an empty or ERROR reply, adds entries to errorList.
                         if ((strAnswer.Length > 0) && (strAnswer.IndexOf("\r\nERROR\r\n") < 0)) // внятный ответ пришел !
                         {
                             strAnswerSplit = strAnswer.Split(new char[] { '=' });
@@ -607,7 +608,7 @@ namespace RallatroGsmConfigurator
                                 ControllerParameter ex = new ControllerParameter(strAnswerSplit[0], strAnswerSplit.Length == 1 ? "" : strAnswerSplit[1]);
                             }
                         }
-                        else if (strAnswer.IndexOf("\r\nERROR\r\n") > 0)
+                        else
                         {
                             ControllerParameter ex = new ControllerParameter(p.Name);
                             ex.ErrorWhileProcess = true;
@@ -1141,6 +1142,8 @@ namespace RallatroGsmConfigurator
                 catch
                 {
                     // iwillnotstopit !)
+                    Message("Сбой подключения к базе параметров", true, enDirectionType_t.enDirectionTypeNone);
+                    Status("Сбой подключения к базе параметров", false, false);
                 }
             }
             return bResult;

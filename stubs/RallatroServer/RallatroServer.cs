@@ -43,6 +43,9 @@ namespace Rallatro
 		int lastId;
 
 		public bool IsConnected { get; private set; }
+		// Время прохождения ответа по каналу GSM, мс; контроллеры молчат (ответы на команды не приходят)
+		public int Latency { get; set; } = 700;
+		public bool Silent { get; set; }
 		public Node[] Nodes { get; private set; }
 		public MeasurePoint[] MeasurePoints { get; private set; }
 		public PollPort[] PollPorts { get; private set; }

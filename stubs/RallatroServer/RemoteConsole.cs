@@ -39,8 +39,6 @@ namespace Rallatro.Poll
 
 	public class RemoteConsole
 	{
-		// Время прохождения ответа по каналу GSM, мс
-		const int Latency = 700;
 		const byte Error = 1, Warning = 2, Info = 4, Debug = 8;
 
 		readonly RallatroServer server;
@@ -108,7 +106,7 @@ namespace Rallatro.Poll
 				Notify(Warning, "Порт опроса занят другим опросом, сеанс начат без ожидания");
 			Notify(Info, bySerial ? "Ожидание связи с GPRS-контроллером №" + c.ControllerSerialNumber
 				: (c.CommLinkType == CommunicationLink.Ethernet ? "Подключение к " : "Набор номера ") + c.DialNumber);
-			Thread.Sleep(Latency);
+			Thread.Sleep(server.Latency);
 			controller = server.Controllers.FirstOrDefault(x => bySerial ? x.Serial == c.ControllerSerialNumber : x.Phone == c.DialNumber || x.Address == c.DialNumber);
 			if (controller == null)
 			{
@@ -156,11 +154,11 @@ namespace Rallatro.Poll
 			{
 				string command = Encoding.ASCII.GetString(data).TrimEnd('\x1B');
 				Notify(Debug, "Передано: " + command);
-				Thread.Sleep(Latency);
+				Thread.Sleep(server.Latency);
 				byte[] reply = Encoding.UTF8.GetBytes(controller.Execute(command) + "\x1B");
 				Notify(Debug, string.Format("Принято {0} байт", reply.Length));
 				EventHandler<DeviceDataEventArgs> h = DeviceDataReceived;
-				if (h != null) RallatroServer.Post(context, () => h(this, new DeviceDataEventArgs { Response = reply }));
+				if (h != null && !server.Silent) RallatroServer.Post(context, () => h(this, new DeviceDataEventArgs { Response = reply }));
 			});
 		}
 	}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Rallatro;
@@ -29,6 +30,7 @@ public class GsmConfiguratorTests
 		public readonly List<string> Status = new List<string>();
 		public readonly List<enFormEvent_t> Events = new List<enFormEvent_t>();
 		public readonly Dictionary<string, string> Info = new Dictionary<string, string>();
+		public List<ControllerParameter> Sent;
 		readonly SynchronizationContext context = SynchronizationContext.Current;
 
 		public Session()
@@ -44,6 +46,7 @@ public class GsmConfiguratorTests
 				Events.Add(e);
 				if (e == enFormEvent_t.DeviceInfo)
 					foreach (ControllerParameter p in list) Info[p.Name] = p.ParameterAsString;
+				if (e == enFormEvent_t.ParametersSended) Sent = list;
 			};
 		}
 
@@ -135,6 +138,24 @@ public class GsmConfiguratorTests
 	}
 
 	[Fact]
+	public void TunnelQuickAndSilentController_ConnectsAndReportsUnansweredWrite()
+	{
+		using (Session s = new Session())
+		{
+			// ответ на включение монитора приходит ещё во время паузы после отправки
+			s.Server.Latency = 100;
+			Assert.True(s.Start("Водосчётчик ХВС", true));
+			Assert.Equal("RGSM-2", s.Info["MODEL"]);
+
+			// контроллер не ответил на запись: параметр - в списке ошибок
+			s.Server.Silent = true;
+			Assert.True(s.Connections.SetParameters(List(new ControllerParameter("APN", "x")), "5555"));
+			Assert.Equal(enFormEvent_t.ParametersSended, s.Events.Last());
+			Assert.True(s.Sent.Single(p => p.Name == "APN").ErrorWhileProcess);
+		}
+	}
+
+	[Fact]
 	public void Rules_NoConnectionSmsModePortNameInTunnelAndAbsentPort()
 	{
 		using (Session s = new Session())
@@ -144,14 +165,19 @@ public class GsmConfiguratorTests
 			Assert.Empty(s.Status);
 			Assert.False(s.Connections.SetParameters(List(new ControllerParameter("APN", "x")), ""));
 			Assert.Equal(new[] { "Недействительный пароль доступа" }, s.Status);
+			// сбой чтения у самого подключения доходит до страницы
+			RallatroModemConnection tunnel = (RallatroModemConnection)typeof(Connections).GetField("m_rallatroModemConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Connections);
+			Assert.False(tunnel.GetParameters(List(new ControllerParameter("APN")), "1234"));
+			Assert.Equal(enFormEvent_t.ErrorParametersRecieve, s.Events.Single());
 			Assert.Throws<Exception>(() => { s.Connections.serialPortName = "COM1"; });
 		}
 		Assert.Throws<Exception>(() => new Connections(enConnectionMode_t.enConnectionModeSms));
 
-		// COM-режимы: порт, которого нет в системе, не открывается
+		// COM-режимы: настройки порта сохраняются; порт, которого нет в системе, не открывается
 		foreach (enConnectionMode_t mode in new[] { enConnectionMode_t.enConnectionModeDirect, enConnectionMode_t.enConnectionModeModem })
 		{
-			Connections c = new Connections(mode) { serialPortName = "COM99", remotePhoneNumber = "+79161234567" };
+			Connections c = new Connections(mode) { serialPortName = "COM99", remotePhoneNumber = "+79161234567", serialBoudRate = 19200 };
+			Assert.Equal(19200, c.serialBoudRate);
 			Assert.False(c.ConnectionStart());
 			c.serialPortSettingsAuto = true;
 			Assert.False(c.ConnectionStart());
