@@ -245,7 +245,7 @@ namespace Rallatro.Common
 			try
 			{
 				string[] argList = new string[] { string.Empty, string.Empty };
-				wmiObject.InvokeMethod("GetOwner", (object[])argList);
+				wmiObject.InvokeMethod("GetOwner", argList);
 				if (argList[0] != null && argList[1] != null)
 					return argList[1] + "\\" + argList[0];
 				return "";

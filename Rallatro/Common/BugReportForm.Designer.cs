@@ -281,7 +281,7 @@ namespace Rallatro.Common
             this.userMessageMemoEdit.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.userMessageMemoEdit.Size = new System.Drawing.Size(462, 80);
             this.userMessageMemoEdit.TabIndex = 0;
-            this.userMessageMemoEdit.KeyDown += new System.Windows.Forms.KeyEventHandler(this.tbUserDescription_KeyDown);
+            this.userMessageMemoEdit.KeyDown += new System.Windows.Forms.KeyEventHandler(this.userMessageMemoEdit_KeyDown);
             // 
             // labelTechInformation
             // 

@@ -544,7 +544,7 @@ namespace Rallatro.Common
         /// Plain Enter inserts a new line because the text box accepts Return. Ctrl+Enter sends
         /// instead, and Esc closes the dialog.
         /// </summary>
-        private void tbUserDescription_KeyDown(object sender, KeyEventArgs e)
+        private void userMessageMemoEdit_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Escape)
             {

@@ -111,11 +111,11 @@ namespace Rallatro.UI.Controls
             // field, or no icon and caption are shown. Each value is a distinct bit.
             RepositoryItemImageComboBox importanceEdit = new RepositoryItemImageComboBox();
             importanceEdit.SmallImages = ImageCollectionsContainer.ImportanceImages;
-            importanceEdit.Items.Add(new ImageComboBoxItem("Ошибка", (byte)1, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Error)));
-            importanceEdit.Items.Add(new ImageComboBoxItem("Предупреждение", (byte)2, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Warning)));
-            importanceEdit.Items.Add(new ImageComboBoxItem("Информационное сообщение", (byte)4, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Info)));
-            importanceEdit.Items.Add(new ImageComboBoxItem("Отладочное сообщение", (byte)8, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Debug)));
-            importanceEdit.Items.Add(new ImageComboBoxItem("Критическая ошибка", (byte)16, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Critical)));
+            importanceEdit.Items.Add(new ImageComboBoxItem("Ошибка", (byte)Importance.Error, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Error)));
+            importanceEdit.Items.Add(new ImageComboBoxItem("Предупреждение", (byte)Importance.Warning, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Warning)));
+            importanceEdit.Items.Add(new ImageComboBoxItem("Информационное сообщение", (byte)Importance.Info, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Info)));
+            importanceEdit.Items.Add(new ImageComboBoxItem("Отладочное сообщение", (byte)Importance.Debug, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Debug)));
+            importanceEdit.Items.Add(new ImageComboBoxItem("Критическая ошибка", (byte)Importance.Critical, ImageCollectionsContainer.GetImageIndexForImportance(Importance.Critical)));
             gridColImportance.ColumnEdit = importanceEdit;
 
             // Creates the toolbar and menu links now, so AddToolBarItem and AddContextMenuItem can
@@ -472,13 +472,12 @@ namespace Rallatro.UI.Controls
 
         private void barButtonSearch_ItemClick(object sender, ItemClickEventArgs e)
         {
-            GridView view = gridViewLog;
-            if (view == null)
+            if (gridViewLog == null)
                 return;
-            if (view.IsFindPanelVisible)
-                view.HideFindPanel();
+            if (gridViewLog.IsFindPanelVisible)
+                gridViewLog.HideFindPanel();
             else
-                view.ShowFindPanel();
+                gridViewLog.ShowFindPanel();
         }
 
         protected override void Dispose(bool disposing)

@@ -66,9 +66,9 @@ namespace Rallatro.UI.Controls
             }
         }
 
-        public static int GetImageIndexForCommLinkType(Rallatro.Poll.CommunicationLink commmLink)
+        public static int GetImageIndexForCommLinkType(Rallatro.Poll.CommunicationLink commLink)
         {
-            switch (commmLink)
+            switch (commLink)
             {
                 case CommunicationLink.Ethernet:
                     return 0;

@@ -531,10 +531,10 @@ namespace Rallatro.UI.Controls
 				e.Graph.BackColor = Color.Transparent;
 				// The height of the header band grows with the number of lines in the header text.
 				// For example, two lines give 1 + 2 = 3 font heights.
-				int iTmpColontitulHeaderIdx = strColontitulHeader.Split('\n').Length;
-				iTmpColontitulHeaderIdx = (iTmpColontitulHeaderIdx == 0 ? 2 : 1) + iTmpColontitulHeaderIdx;
+				int iColontitulLines = strColontitulHeader.Split('\n').Length;
+				iColontitulLines = (iColontitulLines == 0 ? 2 : 1) + iColontitulLines;
 
-				RectangleF recT = new RectangleF(0, 0, 0, e.Graph.Font.Height * iTmpColontitulHeaderIdx);
+				RectangleF recT = new RectangleF(0, 0, 0, e.Graph.Font.Height * iColontitulLines);
 				PageInfoBrick brk = null;
 
 				// выводим дату в лева.
@@ -570,10 +570,10 @@ namespace Rallatro.UI.Controls
 				
 				e.Graph.Font = fntFont;
 				e.Graph.BackColor = Color.Transparent;
-				int iTmpColontitulHeaderIdx = strColontitulFooter.Split('\n').Length;
-				iTmpColontitulHeaderIdx = (iTmpColontitulHeaderIdx == 0 ? 2 : 1) + iTmpColontitulHeaderIdx;
+				int iColontitulLines = strColontitulFooter.Split('\n').Length;
+				iColontitulLines = (iColontitulLines == 0 ? 2 : 1) + iColontitulLines;
 
-				RectangleF recT = new RectangleF(0, 0, 0, e.Graph.Font.Height * iTmpColontitulHeaderIdx);
+				RectangleF recT = new RectangleF(0, 0, 0, e.Graph.Font.Height * iColontitulLines);
 
 				// выводим подвал документа.
 				PageInfoBrick brk = e.Graph.DrawPageInfo(PageInfo.None, strColontitulFooter, Color.Black, recT, 0);

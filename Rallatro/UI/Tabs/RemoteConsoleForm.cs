@@ -121,16 +121,16 @@ namespace Rallatro.UI.Tabs
 				null);
 
 			// Subscribed before connecting so log messages sent during connection are not missed.
-			RemoteConsoleConnectParams assyncparams = new RemoteConsoleConnectParams();
-			assyncparams.Connection = Parameters.SelectedConnection;
+			RemoteConsoleConnectParams connectParams = new RemoteConsoleConnectParams();
+			connectParams.Connection = Parameters.SelectedConnection;
 
 			// передаем информацию о порте опроса, если это не GSM
 			if (Parameters.SelectedConnection.CommLinkType != CommunicationLink.GSM)
-				assyncparams.Port = Parameters.PollPort;
+				connectParams.Port = Parameters.PollPort;
 
-			assyncparams.StartMode = mode;
+			connectParams.StartMode = mode;
 
-			RemoteConsole.ConnectAsync(assyncparams, ConnectCallback, null);
+			RemoteConsole.ConnectAsync(connectParams, ConnectCallback, null);
 		}
 
 		// Результат опроса
@@ -187,8 +187,7 @@ namespace Rallatro.UI.Tabs
 			{
 				Server.RemoveNotification(new NotificationHandler(PollLogMessageEventHandler));
 				SetFormState(BasePollForm.FormState.Ready);
-				string errorMessage = op.ErrorMessage;
-				MessageBox.Show(this, "Не удалось начать опрос.\r\n" + errorMessage, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				MessageBox.Show(this, "Не удалось начать опрос.\r\n" + op.ErrorMessage, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 			else if (result == PollManualStartResult.Success)
 			{
