@@ -218,17 +218,14 @@ namespace RallatroGsmConfigurator
         /// </summary>
         /// <param name="strName"></param>
         /// <param name="strMessage"></param>
-        /// <param name="bIsBusy"></param>
+        /// <param name="bPrintTime"></param>
         /// <param name="enDirectionType"></param>
-        public delegate void MessageEventHandler(string strName, string strMessage, bool bIsBusy, enDirectionType_t enDirectionType);
+        public delegate void MessageEventHandler(string strName, string strMessage, bool bPrintTime, enDirectionType_t enDirectionType);
         /// <summary>
         /// Событие класса сообщений
         /// </summary>
         public event MessageEventHandler messageEvent;
 
-        /// <summary>
-        /// The third argument is forwarded in the same position the public delegate names bIsBusy.
-        /// </summary>
         private void MessageEvent(string strName, string strMessage, bool bPrintTime, enDirectionType_t enDirectionType)
         {
             if (messageEvent != null) messageEvent(strName, strMessage, bPrintTime, enDirectionType);

@@ -301,11 +301,11 @@ namespace RallatroGsmConfigurator
                     }
                     else if (parameter.enActionCode == ControllerParameter.enActionCode_t.GetPort1Speed)
                     {
-                        strCommand += string.Format("at@port=1,2");
+                        strCommand += "at@port=1,2";
                     }
                     else if (parameter.enActionCode == ControllerParameter.enActionCode_t.GetPort2Speed)
                     {
-                        strCommand += string.Format("at@port=2,2");
+                        strCommand += "at@port=2,2";
                     }
                     else if (parameter.enActionCode == ControllerParameter.enActionCode_t.GetGsmBaseStationList)
                     {
@@ -357,11 +357,10 @@ namespace RallatroGsmConfigurator
 
                                 foreach (ControllerParameter targetParam in parametersList)
                                 {
-                                    ControllerParameter cp = (ControllerParameter)targetParam;
                                     // If a part has no separators, index 0 is the whole part and
                                     // the value becomes "". The value always goes to the entry
                                     // being queried, not to the matched target.
-                                    if (cp.Name == strAnswerParameters[0])
+                                    if (targetParam.Name == strAnswerParameters[0])
                                     {
                                         string strVal = (strAnswerParameters.Length == 1) ? "" : strAnswerParameters[1];
                                         parameter.ParameterAsString = strVal;
@@ -377,20 +376,18 @@ namespace RallatroGsmConfigurator
 
                             foreach (ControllerParameter targetParam in parametersList)
                             {
-                                ControllerParameter cp = (ControllerParameter)targetParam;
-
                                 // The first comma field is the port number. The reply is accepted
                                 // as the value only when the split left exactly one part;
                                 // otherwise the value becomes "".
                                 string[] PortConfigPart = strAnswerParts[0].Split(strAnswerPartParams, StringSplitOptions.None);
 
-                                if ((cp.enActionCode == ControllerParameter.enActionCode_t.GetPort1Speed) || (PortConfigPart[0] == "1"))
+                                if ((targetParam.enActionCode == ControllerParameter.enActionCode_t.GetPort1Speed) || (PortConfigPart[0] == "1"))
                                 {
                                     string strVal = (strAnswerParts.Length == 1) ? strAnswerParts[0] : "";
                                     parameter.ParameterAsString = strVal;
                                     break;
                                 }
-                                else if ((cp.enActionCode == ControllerParameter.enActionCode_t.GetPort2Speed) || (PortConfigPart[0] == "2"))
+                                else if ((targetParam.enActionCode == ControllerParameter.enActionCode_t.GetPort2Speed) || (PortConfigPart[0] == "2"))
                                 {
                                     string strVal = (strAnswerParts.Length == 1) ? strAnswerParts[0] : "";
                                     parameter.ParameterAsString = strVal;

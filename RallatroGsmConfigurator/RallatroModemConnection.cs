@@ -68,7 +68,7 @@ namespace RallatroGsmConfigurator
         /// </summary>
         private Rallatro.Core.MeasurePoint m_measurePoint;
         /// <summary>
-        /// Stays empty in the code shown, so dial-failure messages print only their fixed text.
+        /// Is never set, so dial-failure messages print only their fixed text.
         /// </summary>
         private string m_remotePhoneNumber = "";
 
@@ -248,15 +248,15 @@ namespace RallatroGsmConfigurator
                     }
                     else if (parameter.enActionCode == ControllerParameter.enActionCode_t.GetPort1Speed)
                     {
-                        strCommand += string.Format("?1");
+                        strCommand += "?1";
                     }
                     else if (parameter.enActionCode == ControllerParameter.enActionCode_t.GetPort2Speed)
                     {
-                        strCommand += string.Format("?2");
+                        strCommand += "?2";
                     }
                     else if (parameter.enActionCode == ControllerParameter.enActionCode_t.GetGsmBaseStationList)
                     {
-                        strCommand += string.Format("?6");
+                        strCommand += "?6";
                     }
                     Message(strCommand, true, enDirectionType_t.enDirectionTypeOut);
                     // ESC (0x1B) ends every command sent to the controller and is also expected at
@@ -350,80 +350,80 @@ namespace RallatroGsmConfigurator
                             {
                                 strResult = strResult.Substring(0, strResult.Length - 1);
                             }
-                            string[] s_ret;
+                            string[] resultStrings;
 
                             // The port report is split on line breaks, " #", ": " and "COM", so
                             // labels and values alternate. The code reads odd indexes 3, 5, 7 and
                             // so on as values.
-                            s_ret = strResult.Split(new string[] { "\r\n", " #", ": ", "COM" }, StringSplitOptions.RemoveEmptyEntries);
+                            resultStrings = strResult.Split(new string[] { "\r\n", " #", ": ", "COM" }, StringSplitOptions.RemoveEmptyEntries);
                             // Для ПО 1.10 и выше
-                            if (s_ret.Length >= 18)
+                            if (resultStrings.Length >= 18)
                             {
-                                string s = "";
-                                s += s_ret[3];//Порт
-                                s += ",";
-                                s += (s_ret[5] == "ВЫКЛ." || s_ret[5] == "000" ? "0" : "1");//Отдельное питание
-                                s += ",";
-                                s += s_ret[7];//скорость
-                                s += ",";
-                                s += s_ret[9];//биты данных
-                                s += ",";
+                                string strParameters = "";
+                                strParameters += resultStrings[3];//Порт
+                                strParameters += ",";
+                                strParameters += (resultStrings[5] == "ВЫКЛ." || resultStrings[5] == "000" ? "0" : "1");//Отдельное питание
+                                strParameters += ",";
+                                strParameters += resultStrings[7];//скорость
+                                strParameters += ",";
+                                strParameters += resultStrings[9];//биты данных
+                                strParameters += ",";
                                 // IndexOf must be greater than 0, so a parity letter in the first
                                 // position of the field does not match, and an unmatched field
                                 // gives "N".
-                                if (s_ret[11].IndexOf("O") > 0)
-                                    s += "O";
-                                else if (s_ret[11].IndexOf("E") > 0)
-                                    s += "E";
-                                else if (s_ret[11].IndexOf("M") > 0)
-                                    s += "M";
-                                else if (s_ret[11].IndexOf("S") > 0)
-                                    s += "S";
-                                else s += "N";
-                                s += ",";
-                                s += s_ret[13];//стоп-биты
-                                s += ",";
-                                if (s_ret[15] == "НЕ ИСП.")//управление потоком
-                                    s += "0,";
-                                else s += "1,";
-                                if (s_ret[17] == "ОТКЛ.")//DTR
-                                    s += "0";
-                                else s += "1";
+                                if (resultStrings[11].IndexOf("O") > 0)
+                                    strParameters += "O";
+                                else if (resultStrings[11].IndexOf("E") > 0)
+                                    strParameters += "E";
+                                else if (resultStrings[11].IndexOf("M") > 0)
+                                    strParameters += "M";
+                                else if (resultStrings[11].IndexOf("S") > 0)
+                                    strParameters += "S";
+                                else strParameters += "N";
+                                strParameters += ",";
+                                strParameters += resultStrings[13];//стоп-биты
+                                strParameters += ",";
+                                if (resultStrings[15] == "НЕ ИСП.")//управление потоком
+                                    strParameters += "0,";
+                                else strParameters += "1,";
+                                if (resultStrings[17] == "ОТКЛ.")//DTR
+                                    strParameters += "0";
+                                else strParameters += "1";
 
 
-                                parameter.ParameterAsString = s;
+                                parameter.ParameterAsString = strParameters;
                                 parameter.ErrorWhileProcess = false;
                             }
                             // для ПО 1.09 и ниже
-                            else if (s_ret.Length >= 16)
+                            else if (resultStrings.Length >= 16)
                             {
-                                string s = "";
-                                s += s_ret[3];//Порт
-                                s += ",";
-                                s += (s_ret[5] == "ВЫКЛ." || s_ret[5] == "000" ? "0" : "1");//Отдельное питание
-                                s += ",";
-                                s += s_ret[7];//скорость
-                                s += ",";
-                                s += s_ret[9];//биты данных
-                                s += ",";
-                                if (s_ret[11].IndexOf("O") > 0)
-                                    s += "O";
-                                else if (s_ret[11].IndexOf("E") > 0)
-                                    s += "E";
-                                else if (s_ret[11].IndexOf("M") > 0)
-                                    s += "M";
-                                else if (s_ret[11].IndexOf("S") > 0)
-                                    s += "S";
-                                else s += "N";
-                                s += ",";
-                                s += s_ret[13];//стоп-биты
-                                s += ",";
-                                if (s_ret[15] == "НЕ ИСП.")//управление потоком
-                                    s += "0,";
-                                else s += "1,";
-                                s += "0";
+                                string strParameters = "";
+                                strParameters += resultStrings[3];//Порт
+                                strParameters += ",";
+                                strParameters += (resultStrings[5] == "ВЫКЛ." || resultStrings[5] == "000" ? "0" : "1");//Отдельное питание
+                                strParameters += ",";
+                                strParameters += resultStrings[7];//скорость
+                                strParameters += ",";
+                                strParameters += resultStrings[9];//биты данных
+                                strParameters += ",";
+                                if (resultStrings[11].IndexOf("O") > 0)
+                                    strParameters += "O";
+                                else if (resultStrings[11].IndexOf("E") > 0)
+                                    strParameters += "E";
+                                else if (resultStrings[11].IndexOf("M") > 0)
+                                    strParameters += "M";
+                                else if (resultStrings[11].IndexOf("S") > 0)
+                                    strParameters += "S";
+                                else strParameters += "N";
+                                strParameters += ",";
+                                strParameters += resultStrings[13];//стоп-биты
+                                strParameters += ",";
+                                if (resultStrings[15] == "НЕ ИСП.")//управление потоком
+                                    strParameters += "0,";
+                                else strParameters += "1,";
+                                strParameters += "0";
 
-                                parameter.ParameterAsString = s;
+                                parameter.ParameterAsString = strParameters;
                                 parameter.ErrorWhileProcess = false;
                             }
                         }
@@ -474,7 +474,7 @@ namespace RallatroGsmConfigurator
             {
                 // Collects only the parameters that failed; this list, not the input, goes out
                 // with SendedParameters.
-                List<ControllerParameter> lr_Parameters = new List<ControllerParameter>();
+                List<ControllerParameter> errorList = new List<ControllerParameter>();
 
                 Message("Запись параметров", true, enDirectionType_t.enDirectionTypeNone);
                 Status("Запись параметров", true, false);
@@ -483,17 +483,17 @@ namespace RallatroGsmConfigurator
 
                 string val;
                 string[] vals;
-                ControllerParameter parameter;
+                ControllerParameter resultParameter;
 
                 Flush();
 
-                foreach (ControllerParameter parameter1 in parametersList)
+                foreach (ControllerParameter parameter in parametersList)
                 {
-                    if (parameter1.enActionCode == ControllerParameter.enActionCode_t.None)
+                    if (parameter.enActionCode == ControllerParameter.enActionCode_t.None)
                     {
                         // An empty value is sent as two double quotes, so the controller receives
                         // an explicit empty string rather than "NAME=" with nothing after it.
-                        strCommand = string.Format("{0};{1}={2}\x1B", Password, parameter1.Name, (parameter1.ParameterAsString == "" ? "\"\"" : parameter1.ParameterAsString));
+                        strCommand = string.Format("{0};{1}={2}\x1B", Password, parameter.Name, (parameter.ParameterAsString == "" ? "\"\"" : parameter.ParameterAsString));
 
 
                         Message(strCommand, true, enDirectionType_t.enDirectionTypeOut);
@@ -507,7 +507,7 @@ namespace RallatroGsmConfigurator
 
                         // The echoed name marks the answer. If it never arrives, the raw buffer,
                         // possibly empty, is returned.
-                        val = ReadUtf8To(parameter1.Name, 7000);
+                        val = ReadUtf8To(parameter.Name, 7000);
                         if (val.Length == 0)
                         {
                             // Выжно, так как контроллер дуже "глючит" при выходе из монитора =)
@@ -517,37 +517,37 @@ namespace RallatroGsmConfigurator
 
                         // A non-empty reply without a CRLF-framed ERROR is split on '=' into a new
                         // parameter that is never added to the result, so only the error path
-                        // below changes lr_Parameters.
+                        // below changes errorList.
                         if (val.Length > 0 && val.IndexOf("\r\nERROR\r\n") < 0)
                         {
                             vals = val.Split(new char[1] { '=' }, StringSplitOptions.None);
                             if (vals.Length > 0)
                             {
-                                parameter = new ControllerParameter(vals[0], (vals.Length == 1 ? "" : vals[1]));
+                                resultParameter = new ControllerParameter(vals[0], (vals.Length == 1 ? "" : vals[1]));
                             }
                         }
                         else
                         {
-                            parameter = new ControllerParameter(parameter1.Name);
-                            parameter.ErrorWhileProcess = true;
-                            lr_Parameters.Add(parameter);
+                            resultParameter = new ControllerParameter(parameter.Name);
+                            resultParameter.ErrorWhileProcess = true;
+                            errorList.Add(resultParameter);
                         }
                     }
-                    else if (parameter1.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed || parameter1.enActionCode == ControllerParameter.enActionCode_t.ChangePort2Speed)
+                    else if (parameter.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed || parameter.enActionCode == ControllerParameter.enActionCode_t.ChangePort2Speed)
                     {
                         Message(String.Format("Установка новых параметров порта COM{6}: {0},{1},{2},{3}, Упр. потоком:{4}, Исп. DTR:{5}",
-                            parameter1.localPortSettings.BoudRate,
-                            parameter1.localPortSettings.DataBits,
-                            parameter1.localPortSettings.Parity.ToString(),
-                            parameter1.localPortSettings.StopBits,
-                            parameter1.localPortSettings.RtsEnable ? "Вкл." : "Откл.",
-                            parameter1.localPortSettings.DtrEnable ? "Вкл." : "Откл.",
-                             (parameter1.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2")), true, enDirectionType_t.enDirectionTypeNone);
+                            parameter.localPortSettings.BoudRate,
+                            parameter.localPortSettings.DataBits,
+                            parameter.localPortSettings.Parity.ToString(),
+                            parameter.localPortSettings.StopBits,
+                            parameter.localPortSettings.RtsEnable ? "Вкл." : "Откл.",
+                            parameter.localPortSettings.DtrEnable ? "Вкл." : "Откл.",
+                             (parameter.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2")), true, enDirectionType_t.enDirectionTypeNone);
                         // Sends "password;USn@value" for port n (1 or 2), where value is
                         // ParameterAsInt. The format uses only arguments 0, 2 and 3.
                         strCommand = string.Format("{0};US{3}@{2}\x1B",
-                            Password, parameter1.localPortSettings.DtrEnable ? "1" : "0", parameter1.ParameterAsInt,
-                            (parameter1.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2"));
+                            Password, parameter.localPortSettings.DtrEnable ? "1" : "0", parameter.ParameterAsInt,
+                            (parameter.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2"));
 
                         Message(strCommand, true, enDirectionType_t.enDirectionTypeOut);
 
@@ -578,21 +578,21 @@ namespace RallatroGsmConfigurator
                         {
                             // An empty reply is reported as a failure, but the DTR command below
                             // is still sent for the same port.
-                            Message(String.Format("Сбой установки скорости порта COM{0}", (parameter1.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2")), true, enDirectionType_t.enDirectionTypeNone);
+                            Message(String.Format("Сбой установки скорости порта COM{0}", (parameter.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2")), true, enDirectionType_t.enDirectionTypeNone);
                             RiseConnectionEvent(Connections.ConnectionEvents.enConnectionState_t.ErrorSendParameters, null);
                             Status("Сбой записи параметров", false, false);
 
-                            parameter = new ControllerParameter(parameter1.Name);
-                            parameter.ErrorWhileProcess = true;
-                            lr_Parameters.Add(parameter);
+                            resultParameter = new ControllerParameter(parameter.Name);
+                            resultParameter.ErrorWhileProcess = true;
+                            errorList.Add(resultParameter);
                         }
 
 
 
                         // Управление DTR
                         strCommand = string.Format("{0};DT@{1}\x1B",
-                            Password, parameter1.localPortSettings.DtrEnable ? "1" : "0", parameter1.ParameterAsInt,
-                            (parameter1.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2"));
+                            Password, parameter.localPortSettings.DtrEnable ? "1" : "0", parameter.ParameterAsInt,
+                            (parameter.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2"));
 
                         Message(strCommand, true, enDirectionType_t.enDirectionTypeOut);
 
@@ -621,17 +621,17 @@ namespace RallatroGsmConfigurator
                         }
                         else
                         {
-                            Message(String.Format("Сбой установки параметров порта COM{0}", (parameter1.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2")), true, enDirectionType_t.enDirectionTypeNone);
+                            Message(String.Format("Сбой установки параметров порта COM{0}", (parameter.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed ? "1" : "2")), true, enDirectionType_t.enDirectionTypeNone);
                             RiseConnectionEvent(Connections.ConnectionEvents.enConnectionState_t.ErrorSendParameters, null);
                             Status("Сбой записи параметров", false, false);
 
-                            parameter = new ControllerParameter(parameter1.Name);
-                            parameter.ErrorWhileProcess = true;
-                            lr_Parameters.Add(parameter);
+                            resultParameter = new ControllerParameter(parameter.Name);
+                            resultParameter.ErrorWhileProcess = true;
+                            errorList.Add(resultParameter);
                         }
 
                     }
-                    else if (parameter1.enActionCode == ControllerParameter.enActionCode_t.Restart)
+                    else if (parameter.enActionCode == ControllerParameter.enActionCode_t.Restart)
                     {
                         // Restart entries are skipped here and nothing is sent for them.
                         continue;
@@ -641,7 +641,7 @@ namespace RallatroGsmConfigurator
                 // Reported as written even if some entries failed; callers must check the list
                 // passed with SendedParameters.
                 Status("Параметры записаны", false, false);
-                RiseConnectionEvent(Connections.ConnectionEvents.enConnectionState_t.SendedParameters, lr_Parameters);
+                RiseConnectionEvent(Connections.ConnectionEvents.enConnectionState_t.SendedParameters, errorList);
                 return true;
             }
             else
@@ -683,7 +683,7 @@ namespace RallatroGsmConfigurator
             var tmp = new byte[m_byteArrayReadBuffer.Length + args.Response.Count()];
             m_byteArrayReadBuffer.CopyTo(tmp, 0);
             args.Response.CopyTo(tmp, m_byteArrayReadBuffer.Length);
-            m_byteArrayReadBuffer = (byte[])tmp.Clone();
+            m_byteArrayReadBuffer = tmp;
         }
 
 
@@ -704,8 +704,7 @@ namespace RallatroGsmConfigurator
                 Timeout--;
                 if (doEvent != null) doEvent.Invoke();
                 Thread.Sleep(1);
-                int i;
-                if ((i = m_strReadedFromSerial.IndexOf(strToWait)) >= 0)
+                if (m_strReadedFromSerial.IndexOf(strToWait) >= 0)
                 {
                     boolFound = true;
                     break;
@@ -785,10 +784,9 @@ namespace RallatroGsmConfigurator
                 Timeout--;
                 if (doEvent != null) doEvent.Invoke();
                 Thread.Sleep(1);
-                int i;
                 foreach (string strToWait in strsToWait)
                 {
-                    if ((i = m_strReadedFromSerial.IndexOf(strToWait)) >= 0)
+                    if (m_strReadedFromSerial.IndexOf(strToWait) >= 0)
                     {
                         boolFound = true;
                         break;
@@ -874,22 +872,20 @@ namespace RallatroGsmConfigurator
             remoteConsoleConnectParams.Connection = null;
             remoteConsoleConnectParams.StartMode = Rallatro.Common.PollManualStartMode.Start;
             PollConnection[] pollConnections = m_measurePoint.Device.PollSettings.Connections;
-            Rallatro.Poll.PollConnection item;
            
             // The last connection of the requested type wins when the device has more than one. If
             // none matches, the method returns false without trying to connect.
-            foreach (Rallatro.Poll.PollConnection oPollConnection in pollConnections)
+            foreach (Rallatro.Poll.PollConnection pollConnection in pollConnections)
             {
-                item = oPollConnection;
                 // Если мы должны использовать основной канал связи
-                if (bUseMainChannel && item.CommLinkType == Rallatro.Poll.CommunicationLink.Server)
+                if (bUseMainChannel && pollConnection.CommLinkType == Rallatro.Poll.CommunicationLink.Server)
                 {
-                    remoteConsoleConnectParams.Connection = item;
+                    remoteConsoleConnectParams.Connection = pollConnection;
                 }
                 // Если мы должны использовать запасной канал связи
-                if (!bUseMainChannel && item.CommLinkType == Rallatro.Poll.CommunicationLink.Server2)
+                if (!bUseMainChannel && pollConnection.CommLinkType == Rallatro.Poll.CommunicationLink.Server2)
                 {
-                    remoteConsoleConnectParams.Connection = item;
+                    remoteConsoleConnectParams.Connection = pollConnection;
                 }
             }
 
@@ -1015,10 +1011,9 @@ namespace RallatroGsmConfigurator
                     }
                     PauseMs(300);
                     Flush();
-                    int iPositionStart;
                     // Both "RALLATRO" and "IMEI" must be present, so a partial reply taken from the
                     // timeout path fails here rather than being parsed.
-                    if ((iPositionStart = strAnswer.IndexOf("RALLATRO")) >= 0 && strAnswer.IndexOf("IMEI") >= 0)
+                    if (strAnswer.IndexOf("RALLATRO") >= 0 && strAnswer.IndexOf("IMEI") >= 0)
                     {
                         // After splitting, the code takes field 0 as the model, field 1 as the
                         // serial number and field 3 as the firmware version. A reply with fewer

@@ -99,8 +99,7 @@ namespace RallatroGsmConfigurator
 
         public static string[] serialEnumeratePorts()
         {
-            string[] PortList = SerialPort.GetPortNames();
-            return PortList;
+            return SerialPort.GetPortNames();
         }
 
         /// <summary>
@@ -112,15 +111,13 @@ namespace RallatroGsmConfigurator
         {
             // Список доступных портов
             string[] strPortList = SerialPort.GetPortNames();
-            string sPort;
 
             foreach (String port in strPortList)
             {
-                sPort = port;
                 // The list entry is compared with the upper-cased name, but the name as given is
                 // assigned to the port. A name not in the list returns false without raising any
                 // event.
-                if (sPort == strPortName.ToUpper())
+                if (port == strPortName.ToUpper())
                 {
                     try
                     {
@@ -198,12 +195,10 @@ namespace RallatroGsmConfigurator
         {
             // Список доступных портов
             string[] strPortList = SerialPort.GetPortNames();
-            string sPort;
 
             foreach (String port in strPortList)
             {
-                sPort = port;
-                if (sPort == strPortName.ToUpper())
+                if (port == strPortName.ToUpper())
                 {
                     try
                     {
@@ -333,9 +328,8 @@ namespace RallatroGsmConfigurator
                         String strCommand;
                         String strAnswer;
                         int iFound;
-                        foreach (ControllerParameter parameter in parametersList)
+                        foreach (ControllerParameter param in parametersList)
                         {
-                            ControllerParameter param = parameter;
                             strCommand = "";
                             param.ErrorWhileProcess = false;
                             if (param.enActionCode == ControllerParameter.enActionCode_t.None)
@@ -346,15 +340,15 @@ namespace RallatroGsmConfigurator
                             }
                             else if (param.enActionCode == ControllerParameter.enActionCode_t.GetPort1Speed)
                             {
-                                strCommand += string.Format("?1");
+                                strCommand += "?1";
                             }
                             else if (param.enActionCode == ControllerParameter.enActionCode_t.GetPort2Speed)
                             {
-                                strCommand += string.Format("?2");
+                                strCommand += "?2";
                             }
                             else if (param.enActionCode == ControllerParameter.enActionCode_t.GetGsmBaseStationList)
                             {
-                                strCommand += string.Format("?6");
+                                strCommand += "?6";
                             }
 
 
@@ -389,7 +383,7 @@ namespace RallatroGsmConfigurator
                                     if (iFound > 0)
                                     {
                                         strAnswer = strAnswer.Substring(iFound + 1);
-                                        if (strAnswer.EndsWith(((char)(27)).ToString()))
+                                        if (strAnswer.EndsWith("\x1B"))
                                         {
                                             strAnswer = strAnswer.Substring(0, strAnswer.Length - 1);
                                         }
@@ -414,7 +408,7 @@ namespace RallatroGsmConfigurator
                                 if (strAnswer.Length > 0)
                                 {
                                     Message(strAnswer, true, enDirectionType_t.enDirectionTypeIn);
-                                    if (strAnswer.EndsWith(((char)(27)).ToString()))
+                                    if (strAnswer.EndsWith("\x1B"))
                                     {
                                         strAnswer = strAnswer.Substring(0, strAnswer.Length - 1);
                                     }
@@ -440,7 +434,7 @@ namespace RallatroGsmConfigurator
 
                                 // Waits for the ESC that ends the controller's reply. The
                                 // port-speed answer contains no fixed marker text.
-                                strAnswer = ReadUtf8To("" + (char)(27), 7000);
+                                strAnswer = ReadUtf8To("\x1B", 7000);
                                 if (strAnswer.Length > 0)
                                 {
                                     Message(strAnswer, true, enDirectionType_t.enDirectionTypeIn);
@@ -448,7 +442,7 @@ namespace RallatroGsmConfigurator
                                     // label/value pieces. The value indexes used below (3, 5, 7,
                                     // 9, 11, 13, 15, 17) depend on the exact wording of the
                                     // controller's reply.
-                                    String[] resultStrings = strAnswer.Split(new string[] { "\r\n", " #", ": ", "COM", "" + ((char)(27)).ToString() }, StringSplitOptions.RemoveEmptyEntries);
+                                    String[] resultStrings = strAnswer.Split(new string[] { "\r\n", " #", ": ", "COM", "\x1B" }, StringSplitOptions.RemoveEmptyEntries);
                                     // An 18-piece reply carries a final "ОТКЛ." field (index 17).
                                     // A 16-piece reply has no such field, and "0" is written in
                                     // its place.
@@ -514,9 +508,8 @@ namespace RallatroGsmConfigurator
                         }
 
                         int iSuccessAddParamCount = 0;
-                        foreach (ControllerParameter parameter in parametersList)
+                        foreach (ControllerParameter param in parametersList)
                         {
-                            ControllerParameter param = parameter;
                             if (param.ErrorWhileProcess == false)
                             {
                                 iSuccessAddParamCount++;
@@ -863,7 +856,7 @@ namespace RallatroGsmConfigurator
                         bytesAll = new byte[bytesStart.Length + bytesNow.Length];
                         bytesStart.CopyTo(bytesAll, 0);
                         bytesNow.CopyTo(bytesAll, bytesStart.Length);
-                        bytesStart = (byte[])bytesAll.Clone();
+                        bytesStart = bytesAll;
                     }
                     // The whole accumulated buffer is converted on every pass, not just the new
                     // chunk. A multi-byte UTF-8 character split across two reads is only decoded
@@ -872,7 +865,7 @@ namespace RallatroGsmConfigurator
                     utf8String = wind1251.GetString(unicodeBytes);
                     // Skips a leading ESC when the reply starts with ESC followed by "RALLATRO", so
                     // callers that index into the split text see the model name first.
-                    if (utf8String.StartsWith(((char)(27) + "RALLATRO").ToString()))
+                    if (utf8String.StartsWith((char)27 + "RALLATRO"))
                     {
                         utf8String = utf8String.Substring(1);
                     }
@@ -898,11 +891,11 @@ namespace RallatroGsmConfigurator
                             bytesAll = new byte[bytesStart.Length + bytesNow.Length];
                             bytesStart.CopyTo(bytesAll, 0);
                             bytesNow.CopyTo(bytesAll, bytesStart.Length);
-                            bytesStart = (byte[])bytesAll.Clone();
+                            bytesStart = bytesAll;
                         }
                         unicodeBytes = Encoding.Convert(utf8, wind1251, bytesAll);
                         utf8String = wind1251.GetString(unicodeBytes);
-                        if (utf8String.StartsWith(((char)(27) + "RALLATRO").ToString()))
+                        if (utf8String.StartsWith((char)27 + "RALLATRO"))
                         {
                             utf8String = utf8String.Substring(1);
                         }
@@ -933,7 +926,7 @@ namespace RallatroGsmConfigurator
                     bytesAll = new byte[bytesStart.Length + bytesNow.Length];
                     bytesStart.CopyTo(bytesAll, 0);
                     bytesNow.CopyTo(bytesAll, bytesStart.Length);
-                    bytesStart = (byte[])bytesAll.Clone();
+                    bytesStart = bytesAll;
                 }
                 unicodeBytes = Encoding.Convert(utf8, wind1251, bytesAll);
                 m_strReadedFromSerial = wind1251.GetString(unicodeBytes);
