@@ -598,14 +598,14 @@ namespace RallatroGsmConfigurator
                             // если одно - то подтверждение к записи, иначе - ошибка
                             if (strAnswerSplit.Length > 0)
                             {
-                                ControllerParameter ex = new ControllerParameter(strAnswerSplit[0], strAnswerSplit.Length == 1 ? "" : strAnswerSplit[1]);
+                                ControllerParameter resultParameter = new ControllerParameter(strAnswerSplit[0], strAnswerSplit.Length == 1 ? "" : strAnswerSplit[1]);
                             }
                         }
                         else
                         {
-                            ControllerParameter ex = new ControllerParameter(p.Name);
-                            ex.ErrorWhileProcess = true;
-                            errorList.Add(ex);
+                            ControllerParameter resultParameter = new ControllerParameter(p.Name);
+                            resultParameter.ErrorWhileProcess = true;
+                            errorList.Add(resultParameter);
                         }
                     }
 
@@ -659,9 +659,9 @@ namespace RallatroGsmConfigurator
                             Message(string.Format("Сбой установки скорости порта COM{0}", (p.enActionCode == ControllerParameter.enActionCode_t.ChangePort1Speed) ? "1" : "2"), true, enDirectionType_t.enDirectionTypeNone);
                             RiseConnectionEvent(ConnectionEvents.enConnectionState_t.ErrorSendParameters, null);
                             Status("Сбой записи параметров", false, false);
-                            ControllerParameter ex = new ControllerParameter(p.Name);
-                            ex.ErrorWhileProcess = true;
-                            errorList.Add(ex);
+                            ControllerParameter resultParameter = new ControllerParameter(p.Name);
+                            resultParameter.ErrorWhileProcess = true;
+                            errorList.Add(resultParameter);
                         }
 
                     }
