@@ -267,6 +267,18 @@ namespace RallatroGsmConfigurator
         #endregion
 
         #region Properties
+        /// <summary>
+        /// Настройки порта меняются только в режимах с COM-портом и при закрытом порте
+        /// </summary>
+        private bool SerialSettingsChangeable
+        {
+            get
+            {
+                return m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel
+                    && !(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen);
+            }
+        }
+
         public bool serialPortSettingsAuto
         {
             get
@@ -317,9 +329,8 @@ namespace RallatroGsmConfigurator
                 // Stored in direct and modem modes (ConnectionStart passes it to the port in manual
                 // mode); in tunnel mode the assignment is silently ignored. The value is also
                 // ignored while the port is open.
-                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
-                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
-                        m_serialBoudRate = value;
+                if (SerialSettingsChangeable)
+                    m_serialBoudRate = value;
             }
         }
 
@@ -333,9 +344,8 @@ namespace RallatroGsmConfigurator
             {
                 // Like the baud rate, stored only in the COM modes with the port closed; otherwise
                 // the old value stays.
-                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
-                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
-                        m_serialDataBits = value;
+                if (SerialSettingsChangeable)
+                    m_serialDataBits = value;
             }
         }
 
@@ -348,9 +358,8 @@ namespace RallatroGsmConfigurator
             set
             {
                 // Stored only in the COM modes with the port closed; otherwise the old value stays.
-                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
-                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
-                        m_serialParity = value;
+                if (SerialSettingsChangeable)
+                    m_serialParity = value;
             }
         }
 
@@ -363,9 +372,8 @@ namespace RallatroGsmConfigurator
             set
             {
                 // Stored only in the COM modes with the port closed; otherwise the old value stays.
-                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
-                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
-                        m_serialStopBits = value;
+                if (SerialSettingsChangeable)
+                    m_serialStopBits = value;
             }
         }
 
@@ -378,9 +386,8 @@ namespace RallatroGsmConfigurator
             set
             {
                 // Stored only in the COM modes with the port closed; otherwise the old value stays.
-                if (m_enConnectionMode != enConnectionMode_t.enConnectionModeTunnel)
-                    if (!(m_directModemConnection != null ? m_directModemConnection.IsOpen : m_remoteModemConnection.IsOpen))
-                        m_serialRtsEnable = value;
+                if (SerialSettingsChangeable)
+                    m_serialRtsEnable = value;
             }
         }
 
