@@ -49,7 +49,13 @@ namespace Rallatro.UI.Tabs
 			}
 
 			// Отписаться от сообщений опроса: после закрытия обработчик отключения их уже не снимет
-			if (Server != null && notifyPollLogMessage != null)
+			RemovePollLogNotification();
+		}
+
+		// Отписаться от сообщений опроса
+		private void RemovePollLogNotification()
+		{
+			if (notifyPollLogMessage != null)
 			{
 				Server.RemoveNotification(notifyPollLogMessage);
 				notifyPollLogMessage = null;
@@ -78,11 +84,7 @@ namespace Rallatro.UI.Tabs
 			}
 
 			// Отписаться от сообщений опроса
-			if (notifyPollLogMessage != null)
-			{
-				Server.RemoveNotification(notifyPollLogMessage);
-				notifyPollLogMessage = null;
-			}
+			RemovePollLogNotification();
 
 			SetFormState(BasePollForm.FormState.Ready);
 		}
